@@ -8,6 +8,8 @@ namespace Grimoire
 {
     partial class Program
     {
+        static void Main() => ReadSkipParsePerf();
+
         /// <summary>
         /// Each pass opens the same relative sample file, three folders up from the working
         /// directory, and measures a separate reader from opening to disposal.
@@ -20,53 +22,53 @@ namespace Grimoire
 
             // These two untimed passes warm up the reader and the file cache, so the first
             // measured pass is not charged for that one-time cost.
-            using(var tr=new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using(var tr=new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.SkipSubtree();
             }
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.SkipToField("id", false);
             }
             // Restart, not Start, is used so that the warm-up time above is dropped from the first
             // reported figure.
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 while (tr.Read()) ;
             }
             Console.WriteLine("Read() {0}",stopwatch.Elapsed);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.SkipSubtree();
             }
             Console.WriteLine("SkipSubtree() {0}", stopwatch.Elapsed);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.ParseSubtree();
             }
             Console.WriteLine("ParseSubtree() {0}", stopwatch.Elapsed);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.SkipToField("id", false);
             }
             Console.WriteLine("SkipToField(\"id\") {0}", stopwatch.Elapsed);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tr.SkipToField("id", true);
             }
             Console.WriteLine("SkipToField(\"id\",searchDescendants: true) {0}", stopwatch.Elapsed);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 // Reset before each timed pass so the printed value is null when the field is not
                 // found, rather than left over from the previous pass.
@@ -81,7 +83,7 @@ namespace Grimoire
             Console.WriteLine("SkipToField(\"id\")/parse {0} \t{1}", stopwatch.Elapsed, tempObject);
 
             stopwatch.Restart();
-            using (var tr = new StrupleTextReader(new StreamReader(@"..\..\..\Burn Notice.2919.tv.json"), true))
+            using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
                 tempObject = null;
                 if (tr.SkipToField("id", true))
