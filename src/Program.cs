@@ -17,7 +17,7 @@ namespace Grimoire
         static void ReadSkipParsePerf()
         {
             Console.WriteLine("Performance of StrupleTextReader");
-            Object tempObject = null;
+            object id = null;
             var stopwatch = Stopwatch.StartNew();
 
             // These two untimed passes warm up the reader and the file cache, so the first
@@ -72,26 +72,26 @@ namespace Grimoire
             {
                 // Reset before each timed pass so the printed value is null when the field is not
                 // found, rather than left over from the previous pass.
-                tempObject = null;
+                id = null;
                 // ParseSubtree runs only after a successful skip, so it parses the value of the
                 // matched field rather than the whole document.
                 if(tr.SkipToField("id", false))
                 {
-                    tempObject = tr.ParseSubtree();
+                    id = tr.ParseSubtree();
                 }
             }
-            Console.WriteLine("SkipToField(\"id\")/parse {0} \t{1}", stopwatch.Elapsed, tempObject);
+            Console.WriteLine("SkipToField(\"id\")/parse {0} \t{1}", stopwatch.Elapsed, id);
 
             stopwatch.Restart();
             using (var tr = new StrupleTextReader(new StreamReader(@"../../../Burn Notice.2919.tv.json"), true))
             {
-                tempObject = null;
+                id = null;
                 if (tr.SkipToField("id", true))
                 {
-                    tempObject = tr.ParseSubtree();
+                    id = tr.ParseSubtree();
                 }
             }
-            Console.WriteLine("SkipToField(\"id\",searchDescendants: true)/parse {0} \t{1}", stopwatch.Elapsed, tempObject);
+            Console.WriteLine("SkipToField(\"id\",searchDescendants: true)/parse {0} \t{1}", stopwatch.Elapsed, id);
 
             // Pauses only under a debugger, so that the console window stays open there while
             // normal runs exit at once.
